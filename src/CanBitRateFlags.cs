@@ -9,6 +9,11 @@ namespace Ixnedex.IO.Ntcan
 	public enum CanBitRateFlags
 	{
 		/// <summary>
+		/// no flags
+		/// </summary>
+		None = 0x00000000,
+
+		/// <summary>
 		/// select CAN FD baudrate
 		/// </summary>
 		CanFdMode = 0x00000001,

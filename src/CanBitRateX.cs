@@ -12,7 +12,7 @@ namespace Ixnedex.IO.Ntcan
         /// <summary>
         /// Callers cannot set the CanFd flag themselves; the overload used decides it.
         /// </summary>
-        internal const CanBitRateFlags BitRateFlagMask = ~CanBitRateFlags.CanFd;
+        internal const CanBitRateFlags BitRateFlagMask = ~CanBitRateFlags.CanFdMode;
 
         internal enum BitRateNtcanMode : ushort
         {
@@ -82,7 +82,7 @@ namespace Ixnedex.IO.Ntcan
                 {
                     return CanControllerMode.AutoBaudrate;
                 }
-                else if ((this.baudX.flags & (ushort) CanBitRateFlags.ListenOnly) != 0)
+                else if ((this.baudX.flags & (ushort) CanBitRateFlags.ListenOnlyMode) != 0)
                 {
                     return CanControllerMode.ListenOnly;
                 }
@@ -109,7 +109,7 @@ namespace Ixnedex.IO.Ntcan
         {
             this.baudX.mode = (ushort) BitRateNtcanMode.IxnedexCiaTable;
             // Two rate overloads always set CanFd in addition to the masked caller flags.
-            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFd | ((int) flags & (int) BitRateFlagMask));
+            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFdMode | ((int) flags & (int) BitRateFlagMask));
             this.baudX.arb.idx = (uint) nominal;
             this.baudX.data.idx = (uint) data;
         } // Initialize()
@@ -138,7 +138,7 @@ namespace Ixnedex.IO.Ntcan
                 return;
             }
             this.baudX.mode = (ushort) BitRateNtcanMode.Numerical;
-            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFd | ((int) flags & (int) BitRateFlagMask));
+            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFdMode | ((int) flags & (int) BitRateFlagMask));
             this.baudX.arb.rate = (uint) nominal;
             this.baudX.data.rate = (uint) data;
         } // Initialize()
@@ -160,7 +160,7 @@ namespace Ixnedex.IO.Ntcan
             // masked flags plus CanFd.
             this.baudX.flags = (ushort) ((int) flags & (int) BitRateFlagMask);
             this.baudX.mode = (ushort) BitRateNtcanMode.BtrCanonical;
-            this.baudX.flags |= (ushort) CanBitRateFlags.CanFd;
+            this.baudX.flags |= (ushort) CanBitRateFlags.CanFdMode;
             this.baudX.arb.btr_canonical = nominal;
             this.baudX.data.btr_canonical = data;
         } // Initialize()
@@ -178,7 +178,7 @@ namespace Ixnedex.IO.Ntcan
         public void InitializeController(UInt32 nominal, UInt32 data, CanBitRateFlags flags = CanBitRateFlags.None)
         {
             this.baudX.mode = (ushort) BitRateNtcanMode.BtrCtrl;
-            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFd | ((int) flags & (int) BitRateFlagMask));
+            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFdMode | ((int) flags & (int) BitRateFlagMask));
             this.baudX.arb.btr_ctrl = nominal;
             this.baudX.data.btr_ctrl = data; 
         } // InitializeController()

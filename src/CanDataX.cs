@@ -1,5 +1,7 @@
 using System;
+using System.Text;
 using System.Runtime.InteropServices;
+using System.Globalization;
 
 namespace Ixnedex.IO.Ntcan
 {
@@ -118,6 +120,23 @@ namespace Ixnedex.IO.Ntcan
             return array;
         } // operator UInt64[]
 
+        public Byte this[int index]
+        {
+            get
+            {
+                if ((index < 0) || (index >= BufferSize))
+                    throw new ArgumentOutOfRangeException("index");
+                return this.byteArray[index];
+            }
+
+            set
+            {
+                if ((index < 0) || (index >= BufferSize))
+                    throw new ArgumentOutOfRangeException("index");
+                this.byteArray[index] = value;
+            }
+        } // this[]
+
         internal unsafe Byte Init(int offset, params Object[] list)
         {
             int dlen;
@@ -170,5 +189,72 @@ namespace Ixnedex.IO.Ntcan
             }
             return (Byte)len;
         } // Init (Array array)
+
+        public override String ToString()
+        {
+            StringBuilder strBuild = new StringBuilder(3*BufferSize);
+            int i = 0;
+            while(i < BufferSize)
+            {
+                // Bytes are listed from the first upward, each as two upper case hex digits.
+                strBuild.Append(this.byteArray[i].ToString("X2"));
+                if (i != BufferSize -1) strBuild.Append(" ");
+                i++;
+            }
+            return strBuild.ToString();
+        }
+
+        public String ToString(String format, IFormatProvider formatProvider)
+        {
+            if (format == null)
+            {
+                return ToString();
+            }
+
+            StringBuilder strBuild;
+            int nElem;
+            char oneChar;
+
+            // The first letter selects the format and the digits after it limit the count,
+            // e.g. "x12" prints twelve lower case bytes.
+            nElem = ((1 < format.Length) ? Math.Min(BufferSize, Convert.ToInt32(format.Substring(1), CultureInfo.InvariantCulture))
+                                         : BufferSize);
+            switch (format.ToUpper(CultureInfo.InvariantCulture)[0])
+            {
+                case 'A': // ASCII charcters
+                    strBuild = new StringBuilder(BufferSize);
+                    for (int i = 0; i < nElem; i++)
+                    {
+                        oneChar = Convert.ToChar(this.byteArray[i]);
+                        // Bytes that are not letters or digits show as a dot.
+                        strBuild.Append(Char.IsLetterOrDigit(oneChar) ? oneChar.ToString() : ".");
+                    }
+                    return strBuild.ToString();
+
+                case 'X':
+                {
+                    strBuild = new StringBuilder(3*BufferSize);
+                    int i = 0;
+                    while(i < nElem)
+                    {
+                        // The case of the original format letter picks upper or lower case hex.
+                        if ('X' == format[0])
+                        {
+                            strBuild.AppendFormat(formatProvider, "{0,2:X}", this.byteArray[i]);
+                        }
+                        else
+                        {
+                            strBuild.AppendFormat(formatProvider, "{0,2:x}", this.byteArray[i]);
+                        }
+
+                        if (i != nElem - 1) strBuild.Append(" ");
+                        i++;
+                    }
+                    return strBuild.ToString();
+                }
+                default:
+                    return ToString();
+            }
+        }
     } // struct CanDataX
 } // namespace Ixnedex.IO.Ntcan

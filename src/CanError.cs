@@ -22,7 +22,7 @@ namespace Ixnedex.IO.Ntcan
         /// <returns>true, if the error code means that the operation failed.</returns>
         internal static bool IsError(CanErrorCode error)
         {
-            return (CanErrorCode.NoError != error);
+            return (CanErrorCode.Success != error);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Ixnedex.IO.Ntcan
         /// <returns>true, if the error code means that the operation was successful.</returns>
         internal static bool IsSuccess(CanErrorCode error)
         {
-            return (CanErrorCode.NoError == error);
+            return (CanErrorCode.Success == error);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Ixnedex.IO.Ntcan
         /// </summary>
         internal static void ThrowException(CanErrorCode error)
         {
-            // Common driver errors map to standard .NET exceptions; every other code, NoError
+            // Common driver errors map to standard .NET exceptions; every other code, Success
             // included, becomes a CanPortException carrying the code.
             switch (error)
             {

@@ -558,7 +558,7 @@ namespace Ixnedex.IO.Ntcan
 				SafeNativeMethods.CAN_CTRL_STATE ctrlState;
 
 				// Driver errors yield a default state object instead of an exception.
-				if (CanError.IsSuccess(SafeNativeMethods.canGetCtrlState(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_CTRL_STATE, out ctrlState)))
+				if (CanError.IsSuccess(SafeNativeMethods.canGetCtrlState(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_CTRL_STATUS, out ctrlState)))
 				{
 					return new CanControllerState(ctrlState);
 				}
