@@ -323,18 +323,24 @@ namespace Ixnedex.IO.Ntcan
 
 
 	/// <summary>
-	/// Scaffolding for a not yet implemented <see cref="CanMessage"/> enumerator type
+	/// Enumerator over the <see cref="CanTxObject"/>s of a <see cref="CanTxObjectCollection"/>
 	/// </summary>
 	public class CanTxObjectEnumerator : IEnumerator<CanTxObject>
 	{
+		private readonly IEnumerator<CanTxObject> objects;
+
+		internal CanTxObjectEnumerator(IEnumerable<CanTxObject> objects)
+		{
+			this.objects = objects.GetEnumerator();
+		}
+
 		/// <summary>
 		/// Advances to next message in collection
 		/// </summary>
-		public bool MoveNext() => true;
+		public bool MoveNext() => objects.MoveNext();
 
 		///<summary>Resets message collection</summary>
-		public void Reset()
-        {}
+		public void Reset() => objects.Reset();
 
 		/// <summary>
 		/// Empty because the enumerator holds no resources.
@@ -345,8 +351,8 @@ namespace Ixnedex.IO.Ntcan
 		/// <summary>
 		/// Returns current object
 		/// </summary>
-		public object Current => null;
+		public object Current => objects.Current;
 
-		CanTxObject IEnumerator<CanTxObject>.Current => null;
+		CanTxObject IEnumerator<CanTxObject>.Current => objects.Current;
 	}
 }

@@ -369,7 +369,7 @@ namespace Ixnedex.IO.Ntcan
     /// <returns></returns>
     public IEnumerator<CanTxObject> GetEnumerator()
     {
-      return new CanTxObjectEnumerator();
+      return new CanTxObjectEnumerator(txObjects.Values);
     }
 
     IEnumerator IEnumerable.GetEnumerator()

@@ -8,6 +8,11 @@ public class AsyncTests
 {
     static readonly TimeSpan Bound = TimeSpan.FromSeconds(10);
 
+    public AsyncTests()
+    {
+        PortTests.ResetBitRates();
+    }
+
     // Collects what a handler receives: the identifiers, and the calls with zero messages.
     class Collector<T>
     {

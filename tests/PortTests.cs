@@ -16,7 +16,12 @@ public class PortTests : IDisposable
 
     public PortTests()
     {
-        // Every test starts with both nets at 500 kBit/s, neither listen only.
+        ResetBitRates();
+    }
+
+    // Every test on the board starts with both nets at 500 kBit/s, neither listen only.
+    internal static void ResetBitRates()
+    {
         for (int net = 0; net < 2; net++)
             using (var port = new CanPort(net))
             {
@@ -331,9 +336,9 @@ public class PortTests : IDisposable
         // AbortReception wakes a read that waits for ever.
         rx.ReceiveTimeout = CanPort.InfiniteTimeout;
         var reader = Task.Run(() => rx.Read(ref got));
-        Thread.Sleep(100);
-        rx.AbortReception();
-        Assert.IsType<IOException>(Assert.ThrowsAny<AggregateException>(() => reader.Wait(5000)).InnerException);
+        // Repeated until the reader has started waiting and is woken.
+        Assert.True(SpinWait.SpinUntil(() => { rx.AbortReception(); Thread.Sleep(20); return reader.IsCompleted; }, TimeSpan.FromSeconds(10)));
+        Assert.IsType<IOException>(reader.Exception.InnerException);
         rx.AbortTransmission();
     }
 

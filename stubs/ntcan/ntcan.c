@@ -756,6 +756,7 @@ static int tx_object(HANDLE *hd, uint32_t cmd, void *arg)
     case TX_OBJ_SCHEDULE: {
         const CSCHED *c = arg;
         if (!(o = find_obj(hd, c->id))) return E_ID_NOT_ENABLED;
+        if (o->scheduled && memcmp(&o->sched, c, sizeof *c) == 0) return OK;
         o->sched = *c;
         o->scheduled = 1;
         if (hd->sched_running) sched_reset(hd, o);
