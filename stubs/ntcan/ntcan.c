@@ -459,13 +459,37 @@ static uint32_t classic_of_x(const BAUDRATE_X *bx)
     }
 }
 
+/* The net's setting as canGetBaudrate gives it */
+static uint32_t net_classic(const NET *n)
+{
+    return n->set_by_x ? classic_of_x(&n->bx) : n->baud;
+}
+
+/* The net's setting as canGetBaudrateX gives it */
+static void net_x(const NET *n, BAUDRATE_X *bx)
+{
+    uint32_t b = n->baud;
+    if (n->set_by_x) {
+        *bx = n->bx;
+        return;
+    }
+    memset(bx, 0, sizeof *bx);
+    if (b == 0x7fffffff) bx->mode = BX_DISABLED;
+    else if (b == 0x7ffffffe) bx->mode = BX_AUTO;
+    else {
+        if (b & 0x40000000u) bx->flags = BX_LISTEN_ONLY;
+        if (b & 0x80000000u) { bx->mode = BX_CTRL; bx->arb.btr_ctrl = b & 0x0fffffffu; }
+        else if (b & 0x20000000u) { bx->mode = BX_NUMERICAL; bx->arb.rate = b & 0x00ffffffu; }
+        else { bx->mode = BX_TABLE; bx->arb.idx = b & 0xffu; }
+    }
+}
+
 EXPORT int32_t canGetBaudrate(intptr_t h, uint32_t *baud)
 {
     HANDLE *hd = enter(h);
     if (!hd) return E_INVALID_HANDLE;
     if (!baud) return leave(E_INVALID_PARAMETER);
-    NET *n = &nets[hd->net];
-    *baud = n->set_by_x ? classic_of_x(&n->bx) : n->baud;
+    *baud = net_classic(&nets[hd->net]);
     return leave(OK);
 }
 
@@ -484,21 +508,7 @@ EXPORT int32_t canGetBaudrateX(intptr_t h, BAUDRATE_X *bx)
     HANDLE *hd = enter(h);
     if (!hd) return E_INVALID_HANDLE;
     if (!bx) return leave(E_INVALID_PARAMETER);
-    NET *n = &nets[hd->net];
-    if (n->set_by_x) {
-        *bx = n->bx;
-        return leave(OK);
-    }
-    memset(bx, 0, sizeof *bx);
-    uint32_t b = n->baud;
-    if (b == 0x7fffffff) bx->mode = BX_DISABLED;
-    else if (b == 0x7ffffffe) bx->mode = BX_AUTO;
-    else {
-        if (b & 0x40000000u) bx->flags = BX_LISTEN_ONLY;
-        if (b & 0x80000000u) { bx->mode = BX_CTRL; bx->arb.btr_ctrl = b & 0x0fffffffu; }
-        else if (b & 0x20000000u) { bx->mode = BX_NUMERICAL; bx->arb.rate = b & 0x00ffffffu; }
-        else { bx->mode = BX_TABLE; bx->arb.idx = b & 0xffu; }
-    }
+    net_x(&nets[hd->net], bx);
     return leave(OK);
 }
 
@@ -643,23 +653,15 @@ static int phase(uint16_t mode, const BAUDRATE_CFG *cfg, int sample_permille,
 static void bitrate_details(const NET *n, BITRATE_DETAILS *d)
 {
     int ok, error_d = 0;
+    BAUDRATE_X bx;
+    net_x(n, &bx);
     memset(d, 0, sizeof *d);
     d->clock = CLOCK_HZ;
     d->type = CTRL_TYPE;
-    if (n->set_by_x) {
-        d->baud = (int32_t)classic_of_x(&n->bx);
-        ok = phase(n->bx.mode, &n->bx.arb, 875, &d->rate_n, &d->tq_pre_sp_n, &d->tq_post_sp_n, &d->sjw_n, &d->error);
-        if (ok && (n->bx.flags & BX_FD))
-            ok = phase(n->bx.mode, &n->bx.data, 750, &d->rate_d, &d->tq_pre_sp_d, &d->tq_post_sp_d, &d->sjw_d, &error_d);
-    } else {
-        uint32_t b = n->baud;
-        d->baud = (int32_t)b;
-        if (b == 0x7fffffff || b == 0x7ffffffe || (b & 0x80000000u)) ok = 0;
-        else if (b & 0x20000000u)
-            ok = timing((int)(b & 0x00ffffffu), 875, &d->rate_n, &d->tq_pre_sp_n, &d->tq_post_sp_n, &d->sjw_n, &d->error);
-        else
-            ok = timing(table_rate(b & 0xffu), 875, &d->rate_n, &d->tq_pre_sp_n, &d->tq_post_sp_n, &d->sjw_n, &d->error);
-    }
+    d->baud = (int32_t)net_classic(n);
+    ok = phase(bx.mode, &bx.arb, 875, &d->rate_n, &d->tq_pre_sp_n, &d->tq_post_sp_n, &d->sjw_n, &d->error);
+    if (ok && (bx.flags & BX_FD))
+        ok = phase(bx.mode, &bx.data, 750, &d->rate_d, &d->tq_pre_sp_d, &d->tq_post_sp_d, &d->sjw_d, &error_d);
     d->validity = ok ? 0 : E_NOT_SUPPORTED;
 }
 
@@ -742,7 +744,6 @@ static int tx_object(HANDLE *hd, uint32_t cmd, void *arg)
 {
     const CMSG *m = arg;
     TXOBJ *o;
-    if (!arg && cmd != TX_OBJ_SCHEDULE_START && cmd != TX_OBJ_SCHEDULE_STOP) return E_INVALID_PARAMETER;
     switch (cmd) {
     case TX_OBJ_CREATE:
         if (find_obj(hd, m->id)) return E_ID_ALREADY;
