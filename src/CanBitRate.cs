@@ -115,7 +115,7 @@ namespace Ixnedex.IO.Ntcan
                     // disconnected or auto baud value the value is left unchanged.
                     this.baudNative |= 0x40000000;
                 }
-                else
+                else if ((0x7fffffff != this.baudNative) && (0x7ffffffe != this.baudNative))
                 {
                     this.baudNative &= ~0x40000000u;
                 }
@@ -210,9 +210,9 @@ namespace Ixnedex.IO.Ntcan
 
             set
             {
-                // Only rates from 1 to 999999 are accepted; other values throw
+                // Only rates from 1 to 1000000 are accepted; other values throw
                 // ArgumentNullException.
-                if ((value > 0) && (value < 1000000))
+                if ((value > 0) && (value <= 1000000))
                 {
                     if (this.baudNative == 0x7fffffff)
                     {   // default was used

@@ -845,12 +845,11 @@ namespace Ixnedex.IO.Ntcan
 		{
 			if ((object)msg1 == (object)msg2) return true;
 			if ((object)msg1 == null || (object)msg2 == null) return false;
-			// Mask 0x1F keeps the length code and bit 4 (RTR, or NO_BRS on FD frames). NO_DATA,
-			// bit 6 and the FD bit take no part, and neither do the timestamp and esi.
-			if (msg1.id != msg2.id || (msg1.len & 0x1F) != (msg2.len & 0x1F)) return false;
-			// At most eight bytes are compared. On FD frames the low nibble is a length code up to
-			// 15, and data past the eighth byte takes no part.
-			for (int i=0; i < Math.Min((byte)(msg1.len & 0x0F), (byte)8); i++)
+			// Mask 0x9F keeps the FD bit, the length code and bit 4 (RTR, or NO_BRS on FD frames).
+			// NO_DATA and bit 6 take no part, and neither do the timestamp and esi.
+			if (msg1.id != msg2.id || (msg1.len & 0x9F) != (msg2.len & 0x9F)) return false;
+			// FD frames compare all DataLength bytes; classic frames at most eight.
+			for (int i=0; i < (msg1.CanFdMessage ? msg1.DataLength : Math.Min((byte)(msg1.len & 0x0F), (byte)8)); i++)
 				if (msg1[i] != msg2[i]) return false;
 			return true;
 		}
@@ -973,8 +972,8 @@ namespace Ixnedex.IO.Ntcan
 			{
 				switch (value)
 				{
-					// FD is cleared through CanFdMessage, so bit 4 keeps its value and reads as
-					// RTR afterwards if it was NO_BRS.
+					// FD is cleared through CanFdMessage, which also clears NO_BRS, so it does not
+					// read as RTR afterwards.
 					case CanMessageType.Data:
 						id &= unchecked((int)~0x60000000);
 						CanFdMessage = false;
@@ -1124,8 +1123,9 @@ namespace Ixnedex.IO.Ntcan
 					len |= CanMessageX.NTCAN_FD;
 					len &= unchecked((byte)~(CanMessageX.NTCAN_RTR));
 				}
-				else
-					len &= unchecked((byte)~(CanMessageX.NTCAN_FD));
+				// Turning FD off also clears NO_BRS, which would read as RTR on a classic frame.
+				else if ((len & CanMessageX.NTCAN_FD) != 0)
+					len &= unchecked((byte)~(CanMessageX.NTCAN_FD | CanMessageX.NTCAN_NO_BRS));
 			}
 		}
 

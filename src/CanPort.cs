@@ -161,7 +161,7 @@ namespace Ixnedex.IO.Ntcan
 		public CanPort(Int32 netNo, CanPortMode mode, Int32 receiveTimeout, Int32 transmitTimeout, Int32 receiveQueueSize,
 			Int32 transmitQueueSize)
 		{
-			// Rejects any bit outside CanUtil.ValueMask<CanPortMode>(). Unlike the Mode setter, a
+			// Rejects any bit outside CanUtil.ValueMask<CanPortMode>(). As in the Mode setter, a
 			// combination of defined flags passes here.
 			if (((Int32)mode | (Int32)CanUtil.ValueMask<CanPortMode>()) != (Int32)CanUtil.ValueMask<CanPortMode>())
 				throw new ArgumentOutOfRangeException("mode");
@@ -245,9 +245,9 @@ namespace Ixnedex.IO.Ntcan
 			}
 			set
 			{
-				// Enum.IsDefined accepts only single named values, so a flag combination that the
-				// constructor would accept is rejected here.
-				if (!Enum.IsDefined(typeof(CanPortMode), value))
+				// Same check as the constructor: any bit outside the defined flags is rejected, a
+				// combination of defined flags passes.
+				if (((Int32)value | (Int32)CanUtil.ValueMask<CanPortMode>()) != (Int32)CanUtil.ValueMask<CanPortMode>())
 					throw new ArgumentOutOfRangeException("value");
 
 				// The mode is only passed to canOpen, so changing it on an open port would have no
@@ -317,15 +317,17 @@ namespace Ixnedex.IO.Ntcan
 			get
 			{
 				SafeNativeMethods.NTCAN_BAUDRATE_X baud;
-				if (CanError.IsError(SafeNativeMethods.canGetBaudrateX(handle, out baud)))
-					CanError.ThrowException(SafeNativeMethods.canGetBaudrateX(handle, out baud));
+				CanErrorCode err = SafeNativeMethods.canGetBaudrateX(handle, out baud);
+				if (CanError.IsError(err))
+					CanError.ThrowException(err);
 
 				return new CanBitRateX() { baudX = baud };
 			}
 			set
 			{
-				if (CanError.IsError(SafeNativeMethods.canSetBaudrateX(handle, ref value.baudX)))
-					CanError.ThrowException(SafeNativeMethods.canSetBaudrateX(handle, ref value.baudX));
+				CanErrorCode err = SafeNativeMethods.canSetBaudrateX(handle, ref value.baudX);
+				if (CanError.IsError(err))
+					CanError.ThrowException(err);
 			}
 		}
 
@@ -727,9 +729,12 @@ namespace Ixnedex.IO.Ntcan
 			if (CanError.IsError(err))
 				CanError.ThrowException(err);
 
-			// Needs the handle just returned by canOpen, so it must follow the open. Its result is
-			// not checked, so Open still succeeds if this query fails.
-			SafeNativeMethods.canGetInt64(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_TIMESTAMP_FREQ, out m_TimestampFrequency);
+			// Needs the handle just returned by canOpen, so it must follow the open. Open still
+			// succeeds if this query fails; the frequency then keeps its previous value instead
+			// of a zero or undefined one.
+			long frequency;
+			if (CanError.IsSuccess(SafeNativeMethods.canGetInt64(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_TIMESTAMP_FREQ, out frequency)))
+				m_TimestampFrequency = frequency;
 		}
 
 		/// <summary>
@@ -1344,11 +1349,10 @@ namespace Ixnedex.IO.Ntcan
 		/// <returns>Corresponding TimeSpan Ticks value.</returns>
 		public Int64 ToTicks(Int64 Timestamp)
 		{
-			// Timestamps are scaled by TicksPerSecond before dividing, so precision is kept but
-			// the product can overflow Int64 (wrapping in an unchecked context) once Timestamp
-			// exceeds about 922,337,203,685. For example, at 1,000,000 timestamp ticks per second,
-			// 2,500,000 gives 25,000,000 TimeSpan ticks (2.5 s).
-			return ((Timestamp * TimeSpan.TicksPerSecond) / m_TimestampFrequency);
+			// Timestamps are scaled by TicksPerSecond before dividing, in 128 bits so the product
+			// cannot overflow. For example, at 1,000,000 timestamp ticks per second, 2,500,000
+			// gives 25,000,000 TimeSpan ticks (2.5 s).
+			return (Int64)(((Int128)Timestamp * TimeSpan.TicksPerSecond) / m_TimestampFrequency);
 		}
 
 		/// <summary>
@@ -1358,10 +1362,9 @@ namespace Ixnedex.IO.Ntcan
 		/// <returns>Corresponding value in microseconds.</returns>
 		public Int64 ToMicroseconds(Int64 Timestamp)
 		{
-			// Multiplies before dividing, so it overflows once Timestamp exceeds about
-			// 9,223,372,036,854. For example, at 8,000,000 ticks per second, 4,000,000 gives
-			// 500,000 µs.
-			return ((Timestamp * 1000000) / m_TimestampFrequency);
+			// Multiplies before dividing, in 128 bits so the product cannot overflow. For example,
+			// at 8,000,000 ticks per second, 4,000,000 gives 500,000 µs.
+			return (Int64)(((Int128)Timestamp * 1000000) / m_TimestampFrequency);
 		}
 
 		/// <summary>
@@ -1371,10 +1374,10 @@ namespace Ixnedex.IO.Ntcan
 		/// <returns>Corresponding Timestamp value.</returns>
 		public Int64 ToTimestamp(TimeSpan value)
 		{
-			// Inverse of ToTicks. value.Ticks times the frequency can overflow for long spans at
-			// high frequencies. For example, 1.5 s (15,000,000 ticks) at 1,000,000 ticks per
-			// second gives 1,500,000.
-			return ((value.Ticks * m_TimestampFrequency) / TimeSpan.TicksPerSecond);
+			// Inverse of ToTicks, multiplied in 128 bits so long spans at high frequencies cannot
+			// overflow. For example, 1.5 s (15,000,000 ticks) at 1,000,000 ticks per second gives
+			// 1,500,000.
+			return (Int64)(((Int128)value.Ticks * m_TimestampFrequency) / TimeSpan.TicksPerSecond);
 		}
 
 		#endregion

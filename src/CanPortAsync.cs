@@ -187,7 +187,7 @@ namespace Ixnedex.IO.Ntcan
 						messages = base.Read(ref messArrayX);
 						// Handlers run on this thread; a slow handler delays the next Read and the
 						// receive queue can overflow.
-						if (messages > 0 && handlerX != null) handlerX(ref messArrayX, ref messages);
+						if (messages > 0) handlerX?.Invoke(ref messArrayX, ref messages);
 					}
 					catch (InvalidOperationException) { break; }
 					catch (System.IO.IOException) { break; }
@@ -197,7 +197,7 @@ namespace Ixnedex.IO.Ntcan
 					// The final call with zero messages tells the handler the receiver has
 					// stopped. It is made whether the loop ended by flag or by exception.
 					messages = 0;
-					handlerX(ref messArrayX, ref messages);
+					handlerX?.Invoke(ref messArrayX, ref messages);
 				}
 			}
 			else if (ReceiveTimestamps)
@@ -208,7 +208,7 @@ namespace Ixnedex.IO.Ntcan
 					try
 					{
 						messages = base.Read(ref messArrayTs);
-						if (messages > 0 && handlerTs != null) handlerTs(ref messArrayTs, ref messages);
+						if (messages > 0) handlerTs?.Invoke(ref messArrayTs, ref messages);
 					}
 					catch (InvalidOperationException) { break; }
 					catch (System.IO.IOException) { break; }
@@ -216,7 +216,7 @@ namespace Ixnedex.IO.Ntcan
 				if (handlerTs != null)
 				{
 					messages = 0;
-					handlerTs(ref messArrayTs, ref messages);
+					handlerTs?.Invoke(ref messArrayTs, ref messages);
 				}
 			}
 			else
@@ -227,7 +227,7 @@ namespace Ixnedex.IO.Ntcan
 					try
 					{
 						messages = base.Read(ref messArray);
-						if (messages > 0 && handler != null) handler(ref messArray, ref messages);
+						if (messages > 0) handler?.Invoke(ref messArray, ref messages);
 					}
 					catch (InvalidOperationException) { break; }
 					catch (System.IO.IOException) { break; }
@@ -235,7 +235,7 @@ namespace Ixnedex.IO.Ntcan
 				if (handler != null)
 				{
 					messages = 0;
-					handler(ref messArray, ref messages);
+					handler?.Invoke(ref messArray, ref messages);
 				}
 			}
 		}
@@ -260,8 +260,10 @@ namespace Ixnedex.IO.Ntcan
 			Interlocked.CompareExchange(ref runWorker, 1, 0);
 			lock (thisLock)
 			{
-				// A Thread can be started only once; a second Open on the same instance makes
-				// Start throw ThreadStateException.
+				// A Thread can be started only once, so an Open after Close starts a new one with
+				// the same name.
+				if ((t.ThreadState & ThreadState.Unstarted) == 0)
+					t = new Thread(ReceiverThread) { Name = t.Name };
 				t.Start();
 			}
 		}
@@ -401,8 +403,8 @@ namespace Ixnedex.IO.Ntcan
 		/// <see cref="Thread.Priority"/>
 		public ThreadPriority Priority
 		{
-			// Priority can also be read and set after the thread has ended, because the Thread
-			// object is kept.
+			// After the thread has ended, reading or setting it throws ThreadStateException until
+			// the next Open starts a new thread.
 			get { return t.Priority; }
 			set { t.Priority = value; }
 		}

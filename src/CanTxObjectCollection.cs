@@ -68,7 +68,12 @@ namespace Ixnedex.IO.Ntcan
         CanError.ThrowException(error);
       }
 
-      SafeNativeMethods.canGetInt64(handle, SafeNativeMethods.eCAN_PROPERTY.NTCAN_CPROP_TS_FREQ, out timestampFrequency);
+      // A failed query keeps the frequency at 1 instead of a zero or undefined value.
+      long frequency;
+      if (CanError.IsSuccess(SafeNativeMethods.canGetInt64(handle, SafeNativeMethods.eCAN_PROPERTY.NTCAN_CPROP_TS_FREQ, out frequency)))
+      {
+        timestampFrequency = frequency;
+      }
 
       // create an empty collection
       txObjects = new Dictionary<Int32, CanTxObject>();
@@ -136,9 +141,21 @@ namespace Ixnedex.IO.Ntcan
     /// <returns>Returns a copy of the <see cref="CanTxObjectCollection"/>.</returns>
     public object Clone()
     {
-      // MemberwiseClone copies references, so the clone shares the driver handle and the txObjects
-      // dictionary. Disposing either instance closes the handle both of them use.
-      return this.MemberwiseClone();
+      // The copy gets its own driver handle and adds the objects to it, so each instance closes
+      // only its own handle. The copy's scheduler starts stopped.
+      CanTxObjectCollection copy = (CanTxObjectCollection)this.MemberwiseClone();
+      copy.isRunning = false;
+      if (isValid)
+      {
+        CanErrorCode error = SafeNativeMethods.canOpen(myNetNo, 0, -1, -1, 0, 0, out copy.handle);
+        if (CanError.IsError(error))
+        {
+          CanError.ThrowException(error);
+        }
+        copy.txObjects = new Dictionary<Int32, CanTxObject>();
+        foreach (CanTxObject item in txObjects.Values) copy.Add(item);
+      }
+      return copy;
     }
 
     #endregion public members

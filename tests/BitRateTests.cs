@@ -20,7 +20,9 @@ public class BitRateTests
         var numeric = new CanBitRate { BitRateNumeric = 250000 };
         Assert.Equal(CanBitRateMode.NumericalValue, numeric.BitRateMode);
         Assert.Equal(250000, numeric.BitRateNumeric);
-        Assert.Throws<ArgumentNullException>(() => numeric.BitRateNumeric = 1000000);
+        numeric.BitRateNumeric = 1000000;
+        Assert.Equal(1000000, numeric.BitRateNumeric);
+        Assert.Throws<ArgumentNullException>(() => numeric.BitRateNumeric = 1000001);
 
         var register = new CanBitRate(new CanBitRateRegister(0x011C));
         Assert.Equal(CanBitRateMode.DirectBtr, register.BitRateMode);

@@ -95,8 +95,12 @@ public class FrameTests
         var x2 = new CanMessageX();
         x1.Init(7, CanMessageType.FdData, (long)1, (long)2);
         x2.Init(7, CanMessageType.FdData, (long)1, (long)3);
-        // Only the first eight bytes take part.
+        // All FD data bytes and the FD flag take part.
+        Assert.False(x1 == x2);
+        x2[8] = 2;
         Assert.True(x1 == x2);
+        x2.Type = CanMessageType.Data;
+        Assert.False(x1 == x2);
     }
 
     [Fact]
@@ -156,10 +160,10 @@ public class FrameTests
         Assert.Throws<InvalidOperationException>(() => x.RemoteTransmissionRequest = true);
         Assert.Throws<ArgumentOutOfRangeException>(() => x[64]);
 
-        // Back to classic, the NO_BRS bit reads as RTR.
+        // Back to classic, the NO_BRS bit does not turn the frame into a remote request.
         x.Type = CanMessageType.Data;
-        Assert.True(x.RemoteTransmissionRequest);
-        Assert.StartsWith(" CSR ID=0x000007FF ", x.ToString());
+        Assert.False(x.RemoteTransmissionRequest);
+        Assert.StartsWith(" CSD ID=0x000007FF ", x.ToString());
         Assert.Throws<InvalidOperationException>(() => x.BitRateSwitch = true);
     }
 

@@ -122,6 +122,11 @@ public class PortTests : IDisposable
         Assert.InRange(got[0].Timestamp, before, rx.Timestamp);
         Assert.True(got[1].Timestamp >= got[0].Timestamp);
         Assert.Equal(got[0].Timestamp, rx.ToMicroseconds(got[0].Timestamp));
+        // 200 days of board time convert without overflow.
+        long days = 200L * 24 * 3600 * rx.TimestampFrequency;
+        Assert.Equal(TimeSpan.FromDays(200).Ticks, rx.ToTicks(days));
+        Assert.Equal(200L * 24 * 3600 * 1000000, rx.ToMicroseconds(days));
+        Assert.Equal(days, rx.ToTimestamp(TimeSpan.FromDays(200)));
         var single = new CanMessageTs();
         Assert.Equal(0, rx.Take(ref single));
     }

@@ -173,5 +173,15 @@ public class SchedulingTests : IDisposable
         Assert.Equal(new[] { b }, collection.Cast<CanTxObject>());
         Assert.Throws<ArgumentException>(() => collection.Remove(a));
         Assert.Throws<ArgumentException>(() => new CanTxObject(new CanMessage { Type = CanMessageType.Status }));
+
+        // A copy has its own driver handle, so it schedules after the original is disposed.
+        rx.AddToMessageFilter(CanMessageType.Data, 0x331);
+        b.ScheduleEnabled = true;
+        using (var copy = (CanTxObjectCollection)collection.Clone())
+        {
+            collection.Dispose();
+            copy.StartScheduling();
+            Assert.True(SpinWait.SpinUntil(() => Received(0x331) == 1, Bound));
+        }
     }
 }
