@@ -56,7 +56,7 @@ namespace Ixnedex.IO.Ntcan
       // null, isValid stays false and TimestampFrequency keeps 1. A failing status query does not
       // return here and still opens the port.
       if (CanError.IsSuccess(SafeNativeMethods.canStatus(port.handle, out status)) &&
-        (status.BoardFeatures & SafeNativeMethods.COntrolFeature.NTCAN_FEATURE_TIME_SCHEDULED_TX) == 0)
+        (status.BoardFeatures & (int)CanPortFeatures.Scheduling) == 0)
       {
         return;
       }
@@ -70,7 +70,7 @@ namespace Ixnedex.IO.Ntcan
 
       // A failed query keeps the frequency at 1 instead of a zero or undefined value.
       long frequency;
-      if (CanError.IsSuccess(SafeNativeMethods.canGetInt64(handle, SafeNativeMethods.eCAN_PROPERTY.NTCAN_CPROP_TS_FREQ, out frequency)))
+      if (CanError.IsSuccess(SafeNativeMethods.canGetInt64(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_TIMESTAMP_FREQ, out frequency)))
       {
         timestampFrequency = frequency;
       }
@@ -170,11 +170,11 @@ namespace Ixnedex.IO.Ntcan
         SafeNativeMethods.CSCHED csched;
         csched = new SafeNativeMethods.CSCHED();
         csched.id = item.Cmsg.Identifier;
-        // For extended frames the mask is ORed into the schedule id, so the driver receives the
+        // For extended frames the extended flag is ORed into the schedule id, so the driver receives the
         // frame type along with the identifier.
         if (CanMessageType.ExtendedData == item.Cmsg.Type)
         {
-          csched.id |= SafeNativeMethods.CAN_EXT_ID_MASK;
+          csched.id |= CanMessage.NTCAN_EXTENDED;
         }
         csched.time_start = item.ScheduleStartTick;       // in ticks
         csched.time_interval = item.ScheduleIntervalTick; // in ticks
@@ -193,13 +193,13 @@ namespace Ixnedex.IO.Ntcan
           csched.flags |= (UInt32)item.CounterType;
           // The counter offset keeps only its low 3 bits (0..7) before being shifted into the
           // flags, e.g. offset 9 & 0x07 = 1.
-          csched.flags |= (UInt32)(item.CounterOffset & 0x07) << (int)SafeNativeMethods.CSCHED_FLAG_OFFS_OFFSET;
+          csched.flags |= (UInt32)(item.CounterOffset & 0x07) << SafeNativeMethods.CSCHED_FLAG_OFFS_OFFSET;
           csched.count_start = (uint)item.CounterStart;
           csched.count_stop = (uint)item.CounterWrap;
         }
 
         // send IOCTL
-        CanErrorCode error = SafeNativeMethods.canIoctlCsched(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_SET_CSCHED, ref csched);
+        CanErrorCode error = SafeNativeMethods.canIoctlCsched(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_SCHEDULE, ref csched);
         if (CanError.IsError(error))
         {
           // failed
@@ -220,7 +220,7 @@ namespace Ixnedex.IO.Ntcan
         // enable or disable auto rtr
         if (item.AutoRtrEnabled)
         {
-          CanErrorCode error = SafeNativeMethods.canIoctlCmsg(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_ADD_CMSG_RTR, ref item.Cmsg);
+          CanErrorCode error = SafeNativeMethods.canIoctlCmsg(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_AUTOANSWER_ON, ref item.Cmsg);
           if (CanError.IsError(error))
           {
             throw new IOException(String.Format("Error enabling Auto-RTR: {0}", error));
@@ -228,7 +228,7 @@ namespace Ixnedex.IO.Ntcan
         }
         else
         {
-          CanErrorCode error = SafeNativeMethods.canIoctlCmsg(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_REM_CMSG_RTR, ref item.Cmsg);
+          CanErrorCode error = SafeNativeMethods.canIoctlCmsg(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_AUTOANSWER_OFF, ref item.Cmsg);
           if (CanError.IsError(error))
           {
             throw new IOException(String.Format("Error disabling Auto-RTR: {0}", error));
@@ -243,7 +243,7 @@ namespace Ixnedex.IO.Ntcan
       // Cmsg changed
       if (item.data_dirty)
       {
-        CanErrorCode error = SafeNativeMethods.canIoctlCmsg(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_UPD_CMSG, ref item.Cmsg);
+        CanErrorCode error = SafeNativeMethods.canIoctlCmsg(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_UPDATE, ref item.Cmsg);
         if (CanError.IsError(error))
         {
           throw new IOException(String.Format("Error updating data: {0}", error));
@@ -268,7 +268,7 @@ namespace Ixnedex.IO.Ntcan
       if (txObjects.ContainsKey(item.Cmsg.Identifier)) throw new ArgumentException("Object already exist");
 
       // Add item to device driver
-      if (CanError.IsError(SafeNativeMethods.canIoctlCmsg(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_ADD_CMSG, ref item.Cmsg)))
+      if (CanError.IsError(SafeNativeMethods.canIoctlCmsg(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_CREATE, ref item.Cmsg)))
       {
         throw new IOException("Error creating device driver object");
       }
@@ -299,7 +299,7 @@ namespace Ixnedex.IO.Ntcan
       if (true == isRunning) throw new InvalidOperationException("Scheduling is active");
 
       // Remove item from device driver
-      if (CanError.IsError(SafeNativeMethods.canIoctlCmsg(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_REM_CMSG, ref item.Cmsg)))
+      if (CanError.IsError(SafeNativeMethods.canIoctlCmsg(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_DESTROY, ref item.Cmsg)))
       {
         throw new IOException("Error deleting device driver object");
       }
@@ -326,7 +326,7 @@ namespace Ixnedex.IO.Ntcan
     /// </summary>
     public void StartScheduling()
     {
-      CanErrorCode error = SafeNativeMethods.canIoctl(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_START_CYCLE, IntPtr.Zero);
+      CanErrorCode error = SafeNativeMethods.canIoctl(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_SCHEDULE_START, IntPtr.Zero);
       if (CanError.IsError(error))
       {
         throw new IOException(String.Format("Driver returns with error: {0}", error));
@@ -344,7 +344,7 @@ namespace Ixnedex.IO.Ntcan
     /// </summary>
     public void StopScheduling()
     {
-      CanErrorCode error = SafeNativeMethods.canIoctl(handle, SafeNativeMethods.COntrolCode.NTCAN_IOCTL_STOP_CYCLE, IntPtr.Zero);
+      CanErrorCode error = SafeNativeMethods.canIoctl(handle, (UInt32)IoctlCmd.NTCAN_IOCTL_TX_OBJ_SCHEDULE_STOP, IntPtr.Zero);
       if (CanError.IsError(error))
       {
         throw new IOException(String.Format("Driver returns with error: {0}", error));

@@ -24,40 +24,10 @@ namespace Ixnedex.IO.Ntcan
 		private const CallingConvention NTCAN_CALLING_CONVENTION = CallingConvention.Cdecl;
 
 		/// <summary>
-		/// Marks an extended frame id in CSCHED.id.
-		/// </summary>
-		internal const int CAN_EXT_ID_MASK = CanMessage.NTCAN_EXTENDED;
-
-		/// <summary>
 		/// Shift of the counter's byte offset (3 bits) in CSCHED.flags, above the ABS/DIS flags
 		/// and the CanCounterType bits.
 		/// </summary>
 		internal const int CSCHED_FLAG_OFFS_OFFSET = 16;
-
-		internal static class COntrolFeature
-		{
-			internal const int NTCAN_FEATURE_TIME_SCHEDULED_TX = (int)CanPortFeatures.Scheduling;
-		}
-
-		internal static class eCAN_PROPERTY
-		{
-			internal const uint NTCAN_CPROP_TS_FREQ = (uint)IoctlCmd.NTCAN_IOCTL_GET_TIMESTAMP_FREQ;
-		}
-
-		/// <summary>
-		/// Ioctl commands of the transmit objects, under the names the scheduling code uses.
-		/// </summary>
-		internal static class COntrolCode
-		{
-			internal const uint NTCAN_IOCTL_ADD_CMSG = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_CREATE;
-			internal const uint NTCAN_IOCTL_REM_CMSG = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_DESTROY;
-			internal const uint NTCAN_IOCTL_UPD_CMSG = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_UPDATE;
-			internal const uint NTCAN_IOCTL_ADD_CMSG_RTR = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_AUTOANSWER_ON;
-			internal const uint NTCAN_IOCTL_REM_CMSG_RTR = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_AUTOANSWER_OFF;
-			internal const uint NTCAN_IOCTL_SET_CSCHED = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_SCHEDULE;
-			internal const uint NTCAN_IOCTL_START_CYCLE = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_SCHEDULE_START;
-			internal const uint NTCAN_IOCTL_STOP_CYCLE = (uint)IoctlCmd.NTCAN_IOCTL_TX_OBJ_SCHEDULE_STOP;
-		}
 
         [DllImport(NTCANLIB, EntryPoint = "canOpen", CallingConvention = NTCAN_CALLING_CONVENTION)]
         internal static extern CanErrorCode canOpen(int net, uint mode, int txqueuesize, int rxqueuesize, int txtimeout, int rxtimeout, out IntPtr handle);
