@@ -43,7 +43,7 @@ namespace Ixnedex.IO.Ntcan
             {
                 // Bit 31 marks the value as a direct register setting; a null register leaves
                 // baudNative at zero.
-                this.baudNative = (UInt32)(0x80000000 | bitRateRegister.Btr);
+                this.baudNative = (UInt32)(CanBitRate.UserBaudrate | bitRateRegister.Btr);
             }
         } // CanBitRate(CanBitRateRegister bitRateRegister
 
@@ -185,7 +185,7 @@ namespace Ixnedex.IO.Ntcan
                     {
                         this.baudNative &= 0x40000000;
                     }                
-                    this.baudNative |= (UInt32) (0x80000000 | value.Btr);
+                    this.baudNative |= (UInt32) (CanBitRate.UserBaudrate | value.Btr);
                 }
                 else
                 {
@@ -223,7 +223,7 @@ namespace Ixnedex.IO.Ntcan
                         this.baudNative &= 0x40000000;
                     }                
                     // Bit 29 marks a numeric rate stored in the low 24 bits.
-                    this.baudNative |= (UInt32) (0x20000000 | (value & 0x00ffffff));
+                    this.baudNative |= (UInt32) (CanBitRate.NumericalBaudrate | (value & 0x00ffffff));
                 }
                 else
                 {

@@ -196,12 +196,12 @@ namespace Ixnedex.IO.Ntcan
 						break;
 
 					case CanMessageType.ExtendedData:
-						id &= unchecked((int)~0x40000000);
+						id &= ~CanMessage.NTCAN_EVENT;
 						id |= CanMessage.NTCAN_EXTENDED;
 						break;
 
 					case CanMessageType.Status:
-						id &= unchecked((int)~0x20000000);
+						id &= ~CanMessage.NTCAN_EXTENDED;
 						id |= CanMessage.NTCAN_EVENT;
 						break;
 
@@ -577,12 +577,12 @@ namespace Ixnedex.IO.Ntcan
 						break;
 							
 					case CanMessageType.ExtendedData:
-						id &= unchecked((int)~0x40000000);
+						id &= ~CanMessageTs.NTCAN_EVENT;
 						id |= CanMessageTs.NTCAN_EXTENDED;
 						break;
 
 					case CanMessageType.Status:
-						id &= unchecked((int)~0x20000000);
+						id &= ~CanMessageTs.NTCAN_EXTENDED;
 						id |= CanMessageTs.NTCAN_EVENT;
 						break;
 
@@ -980,7 +980,7 @@ namespace Ixnedex.IO.Ntcan
 						break;
 							
 					case CanMessageType.ExtendedData:
-						id &= unchecked((int)~0x40000000);
+						id &= ~CanMessageX.NTCAN_EVENT;
 						id |= CanMessageX.NTCAN_EXTENDED;
 						CanFdMessage = false;
 						break;
@@ -993,7 +993,7 @@ namespace Ixnedex.IO.Ntcan
 						break;
 							
 					case CanMessageType.FdExtendedData:
-						id &= unchecked((int)~0x40000000);
+						id &= ~CanMessageX.NTCAN_EVENT;
 						id |= CanMessageX.NTCAN_EXTENDED;
 						CanFdMessage = true;
 						break;
@@ -1001,7 +1001,7 @@ namespace Ixnedex.IO.Ntcan
 					// The FD bit is left as it is; Type still reads Status because event is tested
 					// first.
 					case CanMessageType.Status:
-						id &= unchecked((int)~0x20000000);
+						id &= ~CanMessageX.NTCAN_EXTENDED;
 						id |= CanMessageX.NTCAN_EVENT;
 						break;
 

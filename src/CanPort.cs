@@ -497,7 +497,7 @@ namespace Ixnedex.IO.Ntcan
                 InternalIoctl(IoctlCmd.NTCAN_IOCTL_SET_20B_HND_FILTER, ref value);
                 // Only the low 29 bits are kept. For example, 0xFFFFFFFF (-1) is stored as
                 // 0x1FFFFFFF, so the getter may not return what was set.
-                m_ExtendedFarmeFilterMask = value & 0x1fffffff; // optimize the saved value by masking with the correct filter
+                m_ExtendedFarmeFilterMask = value & CanMessage.NTCAN_EXT_MASK; // optimize the saved value by masking with the correct filter
             }
         }
 
@@ -649,13 +649,13 @@ namespace Ixnedex.IO.Ntcan
 			{
 				// Extended ids are sent with 0x20000000 OR-ed in, so 0x123 becomes 0x20000123. A
 				// caller passing an id that already has the bit set gets the same value.
-				msgId = 0x20000000 | msgId;
+				msgId = CanMessage.NTCAN_EXTENDED | msgId;
 			}
 			else if (msgType == CanMessageType.Status)
 			{
 				// Status ids carry 0x40000000 instead. Any other message type is passed through
 				// unchanged.
-				msgId = 0x40000000 | msgId;
+				msgId = CanMessage.NTCAN_EVENT | msgId;
 			}
 
 			CanErrorCode err = SafeNativeMethods.canIdAdd(handle, (UInt32)msgId);
@@ -675,11 +675,11 @@ namespace Ixnedex.IO.Ntcan
 			{
 				// The id must be tagged exactly as in AddToMessageFilter, or the driver would see
 				// a different id from the one that was added.
-				msgId = 0x20000000 | msgId;
+				msgId = CanMessage.NTCAN_EXTENDED | msgId;
 			}
 			else if (msgType == CanMessageType.Status)
 			{
-				msgId = 0x40000000 | msgId;
+				msgId = CanMessage.NTCAN_EVENT | msgId;
 			}
 
 			CanErrorCode err = SafeNativeMethods.canIdDelete(handle, (UInt32)msgId);

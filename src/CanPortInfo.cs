@@ -70,25 +70,25 @@ namespace Ixnedex.IO.Ntcan
                     System.Runtime.InteropServices.Marshal.SizeOf(typeof(long)));
 
                 // On failure serial stays 0, which SerialString renders as "N/A".
-                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(canHnd, 6u, singleLongParam)))
+                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(canHnd, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_SERIAL, singleLongParam)))
                 {
                     serial = System.Runtime.InteropServices.Marshal.ReadInt32(singleLongParam);
                 }
 
                 // On failure timestampFrequency keeps its initializer, InvalidTimestampFrequency.
-                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(canHnd, 7u, singleLongParam)))
+                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(canHnd, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_TIMESTAMP_FREQ, singleLongParam)))
                 {
                     timestampFrequency = System.Runtime.InteropServices.Marshal.ReadInt64(singleLongParam);
                 }
 
                 // Only the clock field of the bitrate details is kept; on failure
                 // controllerFrequency stays InvalidControllerFrequency.
-                if (CanError.IsSuccess(SafeNativeMethods.canGetBaudrateDetails(canHnd, 26u, out specifiedBitrate)))
+                if (CanError.IsSuccess(SafeNativeMethods.canGetBaudrateDetails(canHnd, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_BITRATE_DETAILS, out specifiedBitrate)))
                 {
                     controllerFrequency = specifiedBitrate.Clock;
                 }
 
-                if (CanError.IsSuccess(SafeNativeMethods.canGetInfo(canHnd, 29u, out info)))
+                if (CanError.IsSuccess(SafeNativeMethods.canGetInfo(canHnd, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_INFO, out info)))
                 {
                     isNtcanInfoValid = true;
                 }
@@ -129,12 +129,12 @@ namespace Ixnedex.IO.Ntcan
                 IntPtr singleLongParam = System.Runtime.InteropServices.Marshal.AllocHGlobal(
                     System.Runtime.InteropServices.Marshal.SizeOf(typeof(long)));
 
-                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(port.handle, 6u, singleLongParam)))
+                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(port.handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_SERIAL, singleLongParam)))
                 {
                     serial = System.Runtime.InteropServices.Marshal.ReadInt32(singleLongParam);
                 }
 
-                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(port.handle, 7u, singleLongParam)))
+                if (CanError.IsSuccess(SafeNativeMethods.canIoctl(port.handle, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_TIMESTAMP_FREQ, singleLongParam)))
                 {
                     timestampFrequency = System.Runtime.InteropServices.Marshal.ReadInt64(singleLongParam);
                 }
@@ -211,7 +211,7 @@ namespace Ixnedex.IO.Ntcan
                     // Prefers the extended info's feature mask and falls back to the board status
                     // mask when that call fails.
                     if (CanError.IsSuccess(SafeNativeMethods.canGetInfo(
-                        canHnd, 29u, out SafeNativeMethods.NTCAN_INFO ntcaninfo)))
+                        canHnd, (UInt32)IoctlCmd.NTCAN_IOCTL_GET_INFO, out SafeNativeMethods.NTCAN_INFO ntcaninfo)))
                     {
                         features = ntcaninfo.Features;
                     }
