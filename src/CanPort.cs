@@ -93,7 +93,7 @@ namespace Ixnedex.IO.Ntcan
 		/// <summary>
 		/// Mask for Extended mask
 		/// </summary>
-		private int m_ExtendedFarmeFilterMask = 0;
+		private int m_ExtendedFrameFilterMask = 0;
 
 		#endregion
 
@@ -488,7 +488,7 @@ namespace Ixnedex.IO.Ntcan
         {
             get
             {
-                return m_ExtendedFarmeFilterMask;
+                return m_ExtendedFrameFilterMask;
             }
             set
             {
@@ -497,7 +497,7 @@ namespace Ixnedex.IO.Ntcan
                 InternalIoctl(IoctlCmd.NTCAN_IOCTL_SET_20B_HND_FILTER, ref value);
                 // Only the low 29 bits are kept. For example, 0xFFFFFFFF (-1) is stored as
                 // 0x1FFFFFFF, so the getter may not return what was set.
-                m_ExtendedFarmeFilterMask = value & CanMessage.NTCAN_EXT_MASK; // optimize the saved value by masking with the correct filter
+                m_ExtendedFrameFilterMask = value & CanMessage.NTCAN_EXT_MASK; // optimize the saved value by masking with the correct filter
             }
         }
 

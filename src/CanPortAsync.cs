@@ -46,7 +46,7 @@ namespace Ixnedex.IO.Ntcan
 	/// </summary>
 	public class CanPortAsync : CanPort
 	{
-		private Thread t;
+		private Thread receiveThread;
 		private CanDataHandler<CanMessage> handler;
 		private CanDataHandler<CanMessageTs> handlerTs;
 		private CanDataHandler<CanMessageX> handlerX;
@@ -157,10 +157,10 @@ namespace Ixnedex.IO.Ntcan
 			// The receive array is sized to the receive queue, so one Read can return up to a full
 			// queue in a single batch.
 			this.rxQueueSize = receiveQueueSize;
-			t = new Thread(ReceiverThread);
+			receiveThread = new Thread(ReceiverThread);
 			// The thread is created here but started only in Open; setting Priority before Open
 			// applies from the first read.
-			t.Name = "CanPortAsync::ReceiverThread()";
+			receiveThread.Name = "CanPortAsync::ReceiverThread()";
 		}
 
 		/// <summary>
@@ -262,9 +262,9 @@ namespace Ixnedex.IO.Ntcan
 			{
 				// A Thread can be started only once, so an Open after Close starts a new one with
 				// the same name.
-				if ((t.ThreadState & ThreadState.Unstarted) == 0)
-					t = new Thread(ReceiverThread) { Name = t.Name };
-				t.Start();
+				if ((receiveThread.ThreadState & ThreadState.Unstarted) == 0)
+					receiveThread = new Thread(ReceiverThread) { Name = receiveThread.Name };
+				receiveThread.Start();
 			}
 		}
 
@@ -303,7 +303,7 @@ namespace Ixnedex.IO.Ntcan
 			{
 				// Waits up to 10000 ms for the final zero-message handler call to finish. If the
 				// thread is still running after that, it is aborted.
-				if (!t.Join(10000))	t.Abort();
+				if (!receiveThread.Join(10000))	receiveThread.Abort();
 			}
 		}
 
@@ -405,8 +405,8 @@ namespace Ixnedex.IO.Ntcan
 		{
 			// After the thread has ended, reading or setting it throws ThreadStateException until
 			// the next Open starts a new thread.
-			get { return t.Priority; }
-			set { t.Priority = value; }
+			get { return receiveThread.Priority; }
+			set { receiveThread.Priority = value; }
 		}
 		/// <summary>
 		/// True if still alive thread, false if terminated
@@ -421,7 +421,7 @@ namespace Ixnedex.IO.Ntcan
 		{
 			// Becomes false after Close or after the loop leaves on a read exception, even while
 			// the port object still exists.
-			get { return t.IsAlive; }
+			get { return receiveThread.IsAlive; }
 		}
 	}
 }
