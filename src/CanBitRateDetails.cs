@@ -32,9 +32,9 @@ namespace Ixnedex.IO.Ntcan
             {
                 this.isValid = true;
                 this.bitRateN = details.RateN;
-                this.clock = (int)details.Clock;
+                this.clock = details.Clock;
                 this.error = details.Error;
-                this.flags = (int) details.Flags;
+                this.flags = details.Flags;
                 this.ctrlType = details.Type;
                 this.tseg1N = details.TqPreSpN;
                 this.tseg2N = details.TqPostSpN;

@@ -109,7 +109,7 @@ namespace Ixnedex.IO.Ntcan
         {
             this.baudX.mode = (ushort) BitRateNtcanMode.IxnedexCiaTable;
             // Two rate overloads always set CanFd in addition to the masked caller flags.
-            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFdMode | ((int) flags & (int) BitRateFlagMask));
+            this.baudX.flags = (ushort) (CanBitRateFlags.CanFdMode | (flags & BitRateFlagMask));
             this.baudX.arb.idx = (uint) nominal;
             this.baudX.data.idx = (uint) data;
         } // Initialize()
@@ -123,7 +123,7 @@ namespace Ixnedex.IO.Ntcan
                 return;
             }
             this.baudX.mode = (ushort) BitRateNtcanMode.Numerical;
-            this.baudX.flags = (ushort) ((int) flags & (int) BitRateFlagMask);
+            this.baudX.flags = (ushort) (flags & BitRateFlagMask);
             this.baudX.arb.rate = (uint) nominal;
             this.baudX.data.rate = 0;
         } // Initialize()
@@ -138,7 +138,7 @@ namespace Ixnedex.IO.Ntcan
                 return;
             }
             this.baudX.mode = (ushort) BitRateNtcanMode.Numerical;
-            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFdMode | ((int) flags & (int) BitRateFlagMask));
+            this.baudX.flags = (ushort) (CanBitRateFlags.CanFdMode | (flags & BitRateFlagMask));
             this.baudX.arb.rate = (uint) nominal;
             this.baudX.data.rate = (uint) data;
         } // Initialize()
@@ -147,7 +147,7 @@ namespace Ixnedex.IO.Ntcan
         public void Initialize(CanBtrCanonical nominal, CanBitRateFlags flags = CanBitRateFlags.None)
         {
             this.baudX.mode = (ushort) BitRateNtcanMode.BtrCanonical;
-            this.baudX.flags = (ushort) ((int) flags & (int) BitRateFlagMask);
+            this.baudX.flags = (ushort) (flags & BitRateFlagMask);
             this.baudX.arb.btr_canonical = nominal;
             this.baudX.data.btr_canonical = new CanBtrCanonical();
         } // Initialize()
@@ -158,7 +158,7 @@ namespace Ixnedex.IO.Ntcan
         {
             // Flags are set before the mode here, but the result matches the other FD overloads:
             // masked flags plus CanFd.
-            this.baudX.flags = (ushort) ((int) flags & (int) BitRateFlagMask);
+            this.baudX.flags = (ushort) (flags & BitRateFlagMask);
             this.baudX.mode = (ushort) BitRateNtcanMode.BtrCanonical;
             this.baudX.flags |= (ushort) CanBitRateFlags.CanFdMode;
             this.baudX.arb.btr_canonical = nominal;
@@ -169,7 +169,7 @@ namespace Ixnedex.IO.Ntcan
         public void InitializeController(UInt32 nominal, CanBitRateFlags flags = CanBitRateFlags.None)
         {
             this.baudX.mode = (ushort) BitRateNtcanMode.BtrCtrl;
-            this.baudX.flags = (ushort) ((int) flags & (int) BitRateFlagMask);
+            this.baudX.flags = (ushort) (flags & BitRateFlagMask);
             this.baudX.arb.btr_ctrl = nominal;
             this.baudX.data.btr_ctrl = 0; 
         } // InitializeController()
@@ -178,7 +178,7 @@ namespace Ixnedex.IO.Ntcan
         public void InitializeController(UInt32 nominal, UInt32 data, CanBitRateFlags flags = CanBitRateFlags.None)
         {
             this.baudX.mode = (ushort) BitRateNtcanMode.BtrCtrl;
-            this.baudX.flags = (ushort) ((int) CanBitRateFlags.CanFdMode | ((int) flags & (int) BitRateFlagMask));
+            this.baudX.flags = (ushort) (CanBitRateFlags.CanFdMode | (flags & BitRateFlagMask));
             this.baudX.arb.btr_ctrl = nominal;
             this.baudX.data.btr_ctrl = data; 
         } // InitializeController()

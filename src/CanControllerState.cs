@@ -1,5 +1,4 @@
 namespace Ixnedex.IO.Ntcan {
-    using System.Linq;
     using System.Text;
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace Ixnedex.IO.Ntcan
     /// flexible data rate CAN message data
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size=64)]
-    unsafe partial struct CanDataX : IFormattable
+    unsafe struct CanDataX : IFormattable
     {
         /// <summary>
         /// CAN-FD Buffer with 64 bytes (maximum length)
@@ -39,8 +39,7 @@ namespace Ixnedex.IO.Ntcan
         public static implicit operator SByte[] (CanDataX data)
         {
             int len = 8*sizeof(ulong);
-            Byte[] bytes = new Byte[len];
-            bytes = (Byte[]) data;
+            Byte[] bytes = (Byte[]) data;
             SByte[] array = new SByte[bytes.Length];
             Buffer.BlockCopy(bytes, 0, array, 0, len);
             return array;
@@ -71,10 +70,8 @@ namespace Ixnedex.IO.Ntcan
         public static implicit operator UInt16[] (CanDataX data)
         {
             int len = 8*sizeof(ulong);
-            // Length is the buffer size in bytes, which BlockCopy takes as the byte count; the
-            // allocated array is replaced by the converted one.
-            Int16[] bytes = new Int16[len];
-            bytes = (Int16[]) data;
+            // Length is the buffer size in bytes, which BlockCopy takes as the byte count.
+            Int16[] bytes = (Int16[]) data;
             UInt16[] array = new UInt16[bytes.Length];
             Buffer.BlockCopy(bytes, 0, array, 0, len);
             return array;
@@ -93,8 +90,7 @@ namespace Ixnedex.IO.Ntcan
         public static implicit operator UInt32[] (CanDataX data)
         {
             int len = 8*sizeof(ulong);
-            Int32[] bytes = new Int32[len];
-            bytes = (Int32[]) data;
+            Int32[] bytes = (Int32[]) data;
             UInt32[] array = new UInt32[bytes.Length];
             Buffer.BlockCopy(bytes, 0, array, 0, len);
             return array;
@@ -113,8 +109,7 @@ namespace Ixnedex.IO.Ntcan
         public static implicit operator UInt64[] (CanDataX data)
         {
             int len = 8*sizeof(ulong);
-            Int64[] bytes = new Int64[len];
-            bytes = (Int64[]) data;
+            Int64[] bytes = (Int64[]) data;
             UInt64[] array = new UInt64[bytes.Length];
             Buffer.BlockCopy(bytes, 0, array, 0, len);
             return array;

@@ -163,7 +163,7 @@ namespace Ixnedex.IO.Ntcan
 		{
 			// Rejects any bit outside CanUtil.ValueMask<CanPortMode>(). As in the Mode setter, a
 			// combination of defined flags passes here.
-			if (((Int32)mode | (Int32)CanUtil.ValueMask<CanPortMode>()) != (Int32)CanUtil.ValueMask<CanPortMode>())
+			if (((Int32)mode | CanUtil.ValueMask<CanPortMode>()) != CanUtil.ValueMask<CanPortMode>())
 				throw new ArgumentOutOfRangeException("mode");
 
 			this.m_netNo = netNo;
@@ -247,7 +247,7 @@ namespace Ixnedex.IO.Ntcan
 			{
 				// Same check as the constructor: any bit outside the defined flags is rejected, a
 				// combination of defined flags passes.
-				if (((Int32)value | (Int32)CanUtil.ValueMask<CanPortMode>()) != (Int32)CanUtil.ValueMask<CanPortMode>())
+				if (((Int32)value | CanUtil.ValueMask<CanPortMode>()) != CanUtil.ValueMask<CanPortMode>())
 					throw new ArgumentOutOfRangeException("value");
 
 				// The mode is only passed to canOpen, so changing it on an open port would have no

@@ -181,11 +181,11 @@ namespace Ixnedex.IO.Ntcan
 
         if (item.ScheduleStartIsAbsolute)
         {
-          csched.flags |= (UInt32)NTCAN_SCHED_FLAG_ABS;
+          csched.flags |= NTCAN_SCHED_FLAG_ABS;
         }
         if (!item.ScheduleEnabled)
         {
-          csched.flags |= (UInt32)NTCAN_SCHED_FLAG_DIS;
+          csched.flags |= NTCAN_SCHED_FLAG_DIS;
         }
 
         if (CanCounterType.None != item.CounterType)

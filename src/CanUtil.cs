@@ -1,6 +1,5 @@
 namespace Ixnedex.IO.Ntcan {
     using System;
-    using System.Linq;
 
     /// <summary>
     ///     Utility class for general API concerns.
