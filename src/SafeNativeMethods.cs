@@ -353,7 +353,7 @@ namespace Ixnedex.IO.Ntcan
             internal ulong BitCount;
         }
 
-        internal struct NTCAN_EEI_STATUS
+        internal unsafe struct NTCAN_EEI_STATUS
         {
             internal uint handle;
             internal byte status;
@@ -361,19 +361,14 @@ namespace Ixnedex.IO.Ntcan
             internal byte units_total;
             internal byte units_free;
             internal uint units_free_mask;
-            internal ReservedBuffer reserved;
-
-            /// <summary>
-            /// Opaque fixed-size block: the Size attribute reserves 116 bytes, and the single field
-            /// only gives the struct a member; the byte count is what keeps the native layout
-            /// aligned.
-            /// </summary>
-            [StructLayout(LayoutKind.Sequential, Size = 116)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct ReservedBuffer { public uint FixedElementField; }
+            internal fixed uint reserved[29];
         }
 
-        internal struct NTCAN_EEI_UNIT
+        /// <summary>
+        /// Each fixed buffer stands in for a fixed-length native array; its length fixes the
+        /// offset of every following field.
+        /// </summary>
+        internal unsafe struct NTCAN_EEI_UNIT
         {
             internal uint handle;
             internal byte mode_trigger;
@@ -384,58 +379,25 @@ namespace Ixnedex.IO.Ntcan
             internal byte mode_trigger_now;
             internal byte mode_ext_trigger_option;
             internal byte mode_send_async;
-            internal Reserved1Buffer reserved1;
+            internal fixed byte reserved1[4];
             internal ulong timestamp_send;
-            internal TriggerPatternBuffer trigger_pattern;
-            internal TriggerMaskBuffer trigger_mask;
+            internal fixed byte trigger_pattern[20];
+            internal fixed byte trigger_mask[20];
             internal byte trigger_ecc;
-            internal Reserved2Buffer reserved2;
+            internal fixed byte reserved2[3];
             internal uint external_trigger_mask;
-            internal Reserved3Buffer reserved3;
-            internal TxPatternBuffer tx_pattern;
+            internal fixed uint reserved3[16];
+            internal fixed byte tx_pattern[20];
             internal uint tx_pattern_len;
             internal uint triggerarm_delay;
             internal uint triggeraction_delay;
-            internal Reserved4Buffer reserved4;
-
-            /// <summary>
-            /// Each of these buffers stands in for a fixed-length native array; only the Size value
-            /// matters for layout, and changing it shifts every following field of the enclosing
-            /// struct.
-            /// </summary>
-            [StructLayout(LayoutKind.Sequential, Size = 20)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct TriggerMaskBuffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 64)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct Reserved3Buffer { public uint FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 4)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct Reserved1Buffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 20)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct TriggerPatternBuffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 20)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct TxPatternBuffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 16)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct Reserved4Buffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 3)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct Reserved2Buffer { public byte FixedElementField; }
+            internal fixed byte reserved4[16];
         }
 
-        internal struct CMSG_FRAME
+        internal unsafe struct CMSG_FRAME
         {
-            internal CanFrameBuffer can_frame;
-            internal StuffBitsBuffer stuff_bits;
+            internal fixed byte can_frame[20];
+            internal fixed byte stuff_bits[20];
             internal ushort crc;
             internal byte length;
             internal byte pos_id11;
@@ -443,29 +405,13 @@ namespace Ixnedex.IO.Ntcan
             internal byte pos_rtr;
             internal byte pos_crtl;
             internal byte pos_dlc;
-            internal PosDataBuffer pos_data;
+            internal fixed byte pos_data[8];
             internal byte pos_crc;
             internal byte pos_crc_del;
             internal byte pos_ack;
             internal byte pos_eof;
             internal byte pos_ifs;
-            internal ReservedBuffer reserved;
-
-            [StructLayout(LayoutKind.Sequential, Size = 20)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct StuffBitsBuffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 20)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct CanFrameBuffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 8)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct PosDataBuffer { public byte FixedElementField; }
-
-            [StructLayout(LayoutKind.Sequential, Size = 3)]
-            [System.Runtime.CompilerServices.UnsafeValueType]
-            public struct ReservedBuffer { public byte FixedElementField; }
+            internal fixed byte reserved[3];
         }
     }
 }
