@@ -170,8 +170,8 @@ namespace Ixnedex.IO.Ntcan
         SafeNativeMethods.CSCHED csched;
         csched = new SafeNativeMethods.CSCHED();
         csched.id = item.Cmsg.Identifier;
-        // For extended frames the extended flag is ORed into the schedule id, so the driver receives the
-        // frame type along with the identifier.
+        // For extended frames the extended flag is ORed into the schedule id, so the driver
+        // receives the frame type along with the identifier.
         if (CanMessageType.ExtendedData == item.Cmsg.Type)
         {
           csched.id |= CanMessage.NTCAN_EXTENDED;
